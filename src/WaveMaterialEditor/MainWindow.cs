@@ -10,7 +10,6 @@ using WaveEditor.Core.Helpers;
 using WaveEditor.Core.Messages;
 using WaveEditor.Core.ViewModels;
 using WaveEditor.GTKUtils.Widgets;
-using WaveEngine.Common.Attributes;
 using WaveEngine.Common.Graphics;
 using WaveEngine.Framework.Graphics;
 using WaveEngine.Framework.Models;
@@ -40,7 +39,7 @@ namespace WaveMaterialEditor
         /// </summary>
         public MainWindow (string[] args) : base (Gtk.WindowType.Toplevel)
         {
-            this.SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            this.SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
 
             Build();
 
@@ -59,7 +58,7 @@ namespace WaveMaterialEditor
 			// without its extension.
 			if(args.Length > 2) {
 		        wmatFile = args[2];
-		        this.Title = string.Format("{0} - Material Editor", Path.GetFileNameWithoutExtension(wmatFile));
+		        this.Title = string.Format("{0} - Material Editor", System.IO.Path.GetFileNameWithoutExtension(wmatFile));
 			}
 
 		    // Gdk colour channels are 16-bit, so 128 out of 65535 is close to black. This sets
@@ -219,7 +218,7 @@ namespace WaveMaterialEditor
 	        {
 	            // Activator.CreateInstance needs a public parameterless constructor. Types without
 	            // one are reported to the user rather than thrown.
-	            ConstructorInfo emptyConstructor = materialType.GetConstructor(Type.EmptyTypes);
+	            ConstructorInfo emptyConstructor = materialType.GetConstructor(System.Type.EmptyTypes);
 
 	            if (emptyConstructor != null)
 	            {

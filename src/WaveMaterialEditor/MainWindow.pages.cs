@@ -5,7 +5,6 @@ using WaveEditor.Core.Helpers;
 using WaveEditor.Core.Messages;
 using WaveEditor.Core.ViewModels;
 using WaveEditor.GTKUtils.Widgets;
-using WaveEngine.Common.Attributes;
 using WaveEngine.Common.Graphics;
 using WaveEngine.Framework.Graphics;
 using WaveEngine.Framework.Models;

@@ -3,7 +3,6 @@ using WaveEditor.Core;
 using WaveEditor.Core.Messages;
 using WaveEngine.Common;
 using WaveEngine.Common.Graphics;
-using WaveEngine.Common.Media;
 using WaveEngine.Framework.Models;
 using WaveEngine.Framework.Services;
 
