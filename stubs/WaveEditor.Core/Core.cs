@@ -26,13 +26,6 @@ namespace WaveEditor.Core.Services
 {
     public class Project
     {
-        public Project(string path)
-        {
-            this.Path = path;
-        }
-
-        public string Path { get; }
-
         public DirectoryInfo GetFolderByPath(string path) => new DirectoryInfo(path);
     }
 
@@ -47,7 +40,7 @@ namespace WaveEditor.Core.Services
             {
                 if (!Directory.Exists(path))
                     throw new DirectoryNotFoundException("No project at " + path);
-                this.CurrentProject = new Project(Path.GetFullPath(path));
+                this.CurrentProject = new Project();
             });
         }
     }
