@@ -410,7 +410,6 @@ namespace WaveEngine.Components.Cameras
 
         public Color BackgroundColor
         {
-            get { return this.Entity.FindComponent<Camera>().BackgroundColor; }
             set { this.Entity.FindComponent<Camera>().BackgroundColor = value; }
         }
     }
