@@ -110,14 +110,18 @@ namespace WaveMaterialEditor.Viewport
 				material.Id = this.materialId;
 			}
 
-			WaveEditorServices.SerializationService.Serialize(message.FilePath, material);
-
-			// Released only after serialization; if Serialize throws, the target is not returned
-			// and no exit is sent.
-			WaveServices.GraphicsDevice.RenderTargets.ReleaseTemporalRenderTarget(renderTarget);
-			// The viewport exits once the file is written, so the reset made by PrepareToRender is
-			// never undone.
-			WaveEditorServices.MessengerService.Send(new ExitMessage());
+			try
+			{
+				WaveEditorServices.SerializationService.Serialize(message.FilePath, material);
+			}
+			finally
+			{
+				// Released and exited even if Serialize throws.
+				WaveServices.GraphicsDevice.RenderTargets.ReleaseTemporalRenderTarget(renderTarget);
+				// The viewport exits once the file is written, so the reset made by PrepareToRender is
+				// never undone.
+				WaveEditorServices.MessengerService.Send(new ExitMessage());
+			}
 		}
 
 		public override void OnDeactivated()
