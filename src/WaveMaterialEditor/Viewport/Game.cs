@@ -118,7 +118,7 @@ namespace WaveMaterialEditor.Viewport
 			{
 				// Released and exited even if Serialize throws.
 				WaveServices.GraphicsDevice.RenderTargets.ReleaseTemporalRenderTarget(renderTarget);
-				// The viewport exits once the file is written, so the reset made by PrepareToRender is
+				// The viewport exits after the write, so the reset made by PrepareToRender is
 				// never undone.
 				WaveEditorServices.MessengerService.Send(new ExitMessage());
 			}
