@@ -10,7 +10,6 @@ namespace WaveMaterialEditor
 	        Application.Init();
 
 	        MainWindow win = new MainWindow (args);
-            // Start here
 		    win.Show();
 
             Application.Run();
