@@ -96,13 +96,6 @@ namespace WaveEngine.Common.Graphics
         public static readonly Color Transparent = new Color(0, 0, 0, 0);
     }
 
-    public struct Viewport { }
-
-    public class RenderState
-    {
-        public Viewport Viewport { get; set; }
-    }
-
     public class RenderTarget
     {
         public RenderTarget(int width, int height)
@@ -134,7 +127,6 @@ namespace WaveEngine.Common.Graphics
         /// <summary>What a camera with no render target draws into: the frame the window shows.</summary>
         public RenderTarget ScreenFrame { get; }
         public RenderTargetManager RenderTargets { get; } = new RenderTargetManager();
-        public RenderState RenderState { get; } = new RenderState();
     }
 }
 

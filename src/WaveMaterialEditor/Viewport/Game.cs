@@ -69,8 +69,6 @@ namespace WaveMaterialEditor.Viewport
 			// Fixed 100x100 target; the byte buffer below is sized to match.
 			RenderTarget renderTarget = WaveServices.GraphicsDevice.RenderTargets.GetTemporalRenderTarget(100, 100);
 
-			// This value is never used or restored.
-			WaveEngine.Common.Graphics.Viewport lastViewport = WaveServices.GraphicsDevice.RenderState.Viewport;
 			var screenContext = WaveServices.ScreenContextManager.CurrentContext;
 
 			// The camera must be pointed back at the screen after drawing, or later frames keep
