@@ -75,14 +75,14 @@ namespace WaveMaterialEditor
 		    // Keeps the right-hand panel between MinSize and MaxSize pixels wide. For example,
 		    // with a 1000-pixel pane and Position 700 the right side is 300, so Position moves to
 		    // 600. The clamp uses the window width rather than the pane width.
-		    this.hpaned1.SizeAllocated += (e, a) =>
+		    this.hpaned1.SizeAllocated += (a, e) =>
 		    {
-		        int rw = this.hpaned1.Allocation.Width - this.hpaned1.Position;
-		        if (rw < MinSize)
+		        int rightWidth = this.hpaned1.Allocation.Width - this.hpaned1.Position;
+		        if (rightWidth < MinSize)
 		        {
 		            this.hpaned1.Position = (this.Allocation.Width - MinSize);
 		        }
-		        else if (rw > MaxSize)
+		        else if (rightWidth > MaxSize)
 		        {
 		            this.hpaned1.Position = (this.Allocation.Width - MaxSize);
 		        }
