@@ -25,7 +25,7 @@ namespace WaveMaterialEditor
 		private Gtk.Label label1;
 		private Gtk.ComboBox cShader;
 		private Gtk.ScrolledWindow scrolledwindow1;
-		private	 PropertyPanel propertyPanel;
+		private PropertyPanel propertyPanel;
 		private Gtk.HBox hbox3;
 		private Gtk.Button bCreate;
 		private Gtk.Button bCancel;
@@ -51,7 +51,7 @@ namespace WaveMaterialEditor
 			this.vbox2 = new Gtk.VBox ();
 			this.vbox2.Name = "vbox2";
 			this.vbox2.Spacing = 6;
-			this.vbox2.BorderWidth = ((uint)(8));
+			this.vbox2.BorderWidth = 8;
 			// Container child vbox2.Gtk.Box+BoxChild
 			this.hbox1 = new Gtk.HBox ();
 			this.hbox1.Name = "hbox1";
@@ -108,12 +108,12 @@ namespace WaveMaterialEditor
 			this.vbox1 = new Gtk.VBox ();
 			this.vbox1.Name = "vbox1";
 			this.vbox1.Spacing = 6;
-			this.vbox1.BorderWidth = ((uint)(8));
+			this.vbox1.BorderWidth = 8;
 			// Container child vbox1.Gtk.Box+BoxChild
 			this.hbox2 = new Gtk.HBox ();
 			this.hbox2.Name = "hbox2";
 			this.hbox2.Spacing = 6;
-			this.hbox2.BorderWidth = ((uint)(5));
+			this.hbox2.BorderWidth = 5;
 			// Container child hbox2.Gtk.Box+BoxChild
 			this.label1 = new Gtk.Label ();
 			this.label1.WidthRequest = 127;
